@@ -1,0 +1,6 @@
+public enum ShipDirection
+{
+    Forward,
+    Left,
+    Right
+}
