@@ -354,13 +354,13 @@ public class LevelManager : Singleton<LevelManager>
             // banked.
             _powerUpsAvailable += 1;
             PowerUpText.text = _powerUpsAvailable.ToString() + "x";            
-            PowerUpShip(false);
             var shipController = _ship.GetComponent<ShipController>();
             if (!shipController.IsShipPoweredUp && !shipController.IsBeingDestroyed)
             {
                 // Dont show powerup if the ice was dropped when crashing ect..
                 ShowPlayerMsg(TextHelper.GetTranslation("AtomicModeEnabled"), AtomicIcebergSprite, 0.85f, false);
             }
+            PowerUpShip(false);
         }
         else if (scoreType == ScoreIceType.TrappedWhale)
         {
@@ -701,14 +701,15 @@ public class LevelManager : Singleton<LevelManager>
     }
 
     /// <summary>
-    /// After a breakable sheet, the next call always returns unbreakable, and that one is not
-    /// counted in the run. Once _unbreakableIceInARow reaches the limit of 2, a breakable sheet is
-    /// forced. Otherwise it is a coin flip.
+    /// After a breakable sheet, the next call always returns unbreakable, and that one counts in
+    /// the run. Once _unbreakableIceInARow reaches the limit of 2, a breakable sheet is forced.
+    /// Otherwise it is a coin flip.
     /// </summary>
     public bool IsBreakableIce()
     {
         if (isIceBreakable)
         {
+            ++_unbreakableIceInARow;
             isIceBreakable = !isIceBreakable;
             return isIceBreakable;
         }        
@@ -1434,6 +1435,16 @@ public class LevelManager : Singleton<LevelManager>
     
     public void ShowPlayerMsg(string msg, Sprite image, float displayTime, bool slowTime)
     {
+        // A message that comes while another is showing is dropped.
+        if (isMsgShowing)
+        {
+            return;
+        }
+        isMsgShowing = true;
+        PlayerInfoMsgText.text = msg;
+        PlayerInfoSprite.sprite = image;
+        StartCoroutine(ShowAfter(0f));
+        StartCoroutine(HideAfter(displayTime));
     }
 
     private IEnumerator ShowAfter(float time)
