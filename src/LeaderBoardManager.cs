@@ -62,9 +62,9 @@ public class LeaderBoardManager : MonoBehaviour {
 	{
 		// When not authenticated, a sign-in is started and this tap shows nothing; the player must
 		// tap again after sign-in completes.
-		if (GameManager.IsAmazonBuild || !GameManager.Instance.IsAuthenticated)
+		if (GameManager.IsAmazonBuild || !IsAuthenticated)
 		{
-			if (!GameManager.IsAmazonBuild && !GameManager.Instance.IsAuthenticated) LogIn();
+			if (!GameManager.IsAmazonBuild && !IsAuthenticated) LogIn();
 			return;
 		}
 		((PlayGamesPlatform)Social.Active).ShowLeaderboardUI(leaderboard);

@@ -1194,7 +1194,7 @@ public class LevelManager : Singleton<LevelManager>
     public void SetCurrentShip(int index)
     {
         _playerInfo.CurrentShip = index;
-
+        _presistenceHelper.SavePlayer(_playerInfo);
     }
 
     /// <summary>

@@ -27,6 +27,8 @@ public static class Play
     /// </summary>
     public static void Relaunch()
     {
+        // A new run of the game starts with no store connection.
+        UnityEngine.Object.FindObjectOfType<Purchaser>()?.UnRegister();
         Output = new StringWriter();
         Console.SetOut(Output);
         Host.Launch();
