@@ -57,7 +57,6 @@ namespace Firebase.RemoteConfig
 
     public enum FetchFailureReason
     {
-        Invalid,
         Throttled,
         Error
     }

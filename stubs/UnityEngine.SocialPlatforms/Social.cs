@@ -7,9 +7,7 @@ namespace UnityEngine.SocialPlatforms
 {
     public enum TimeScope
     {
-        Today,
-        Week,
-        AllTime
+        Today
     }
 
     public interface ILocalUser

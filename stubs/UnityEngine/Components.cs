@@ -82,18 +82,17 @@ namespace UnityEngine
 
         private bool _loop;
 
-        public bool isPlaying { get; private set; }
-
         public MainModule main => new MainModule(this);
 
+        /// <summary>
+        /// No renderer: there are no particles to show.
+        /// </summary>
         public void Play()
         {
-            isPlaying = true;
         }
 
         public void Play(bool withChildren)
         {
-            Play();
         }
     }
 
