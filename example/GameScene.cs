@@ -11,7 +11,7 @@ public static class GameScene
     /// <summary>
     /// Where the game's ship runs: lanes at x = -5 and 5, the sheet column between them.
     /// </summary>
-    public static readonly Bounds LevelBounds = new Bounds(new Vector3(0, 2), new Vector3(10, 16));
+    public static readonly Bounds LevelBounds = new Bounds(new Vector3(0, 2), new Vector3(10, 48));
 
     public static void Build()
     {
@@ -204,7 +204,7 @@ public static class GameScene
     {
         var iceberg = new GameObject("Iceberg", typeof(SpriteRenderer), typeof(BoxCollider2D));
         iceberg.AddComponent<IcebergController>().ExplosionPrefab = explosion;
-        iceberg.GetComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        iceberg.GetComponent<BoxCollider2D>().size = new Vector2(1.6f, 0.9f);
         Child("IcePS", iceberg, typeof(ParticleSystem)).SetActive(true);
         var cargo = Child("Cargo", iceberg, typeof(SpriteRenderer), typeof(Animator));
         Child("Score", cargo, typeof(TextMesh));

@@ -49,11 +49,12 @@ public class PlayTests
         Host.Execute("GUIManager.PlayNewGame");
 
         var sheet = Play.TapInto(s => s.ScoreIceType == ScoreIceType.Normal && s.GetHeight() > 1.4f);
-        Host.Play(1);
+        Host.Play(0.5);
 
         Assert.True(LevelManager.Instance.IsPlaying);
         Assert.Equal(1 + sheet.DifficultyBonus, LevelManager.Instance.Score);
         Assert.Equal("1", LevelManager.Instance.NextLevelText.text);
+        Host.Play(0.5);
         Assert.True(LevelManager.Instance.IsShipOnLeftSide);
     }
 
