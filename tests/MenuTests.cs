@@ -17,9 +17,7 @@ public class MenuTests
 
     private static void LaunchWithPlayer(PlayerInfo player)
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
-        new PresistenceHelper().SavePlayer(player);
-        Play.Relaunch();
+        Play.Launch(player);
         Host.Play(0.2);
     }
 

@@ -14,11 +14,16 @@ public static class Play
     public static StringWriter Output;
 
     /// <summary>
-    /// Launches the start's scene on an empty data folder and records what the game prints.
+    /// Launches the start's scene on a new data folder, holding the given saved player if any, and
+    /// records what the game prints.
     /// </summary>
-    public static void Launch()
+    public static void Launch(PlayerInfo saved = null)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
+        if (saved != null)
+        {
+            new PresistenceHelper().SavePlayer(saved);
+        }
         Relaunch();
     }
 
