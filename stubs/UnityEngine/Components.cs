@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's built-in components and assets (not the engine itself). There is
 // no renderer, audio device or physics engine: these hold the state the scripts set and read.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -36,13 +35,13 @@ namespace UnityEngine
         public string text { get; set; }
     }
 
+    /// <summary>
+    /// No renderer: the animation parameters drive nothing here.
+    /// </summary>
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, int> _integers = new Dictionary<string, int>();
-
         public void SetInteger(string name, int value)
         {
-            _integers[name] = value;
         }
     }
 
