@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,9 +14,15 @@ public static class GameScene
     /// </summary>
     public static readonly Bounds LevelBounds = new Bounds(new Vector3(0, 2), new Vector3(10, 48));
 
+    /// <summary>
+    /// Each button's OnClick as the scene wires it: the press it makes, "Component.Method [argument]".
+    /// </summary>
+    public static readonly Dictionary<Button, string> OnClick = new Dictionary<Button, string>();
+
     public static void Build()
     {
         Engine.Reset();
+        OnClick.Clear();
         new GameObject("GameManager", typeof(GameManager));
 
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraShake));
@@ -56,7 +63,7 @@ public static class GameScene
         level.LevelUpText = Label("LevelUpText", hud, false);
         level.NauticalMilesText = Label("NauticalMilesText", hud);
         level.ShipSpeedText = Label("ShipSpeedText", hud);
-        level.PowerUpText = Label("PowerUpText", hud);
+        level.PowerUpText = Label("PowerUpText", Wire(Ui("PowerUpButton", hud), "LevelManager.PowerUpShip"));
         level.CurrentLevelText = Label("CurrentLevelText", hud);
         level.NextLevelText = Label("NextLevelText", hud);
         level.NextLevelSlider = Bar("NextLevelSlider", hud);
@@ -96,12 +103,16 @@ public static class GameScene
         gui.ResearcherCountText = Label("ResearcherCountText", hud);
         gui.AnimalSlider = level.AnimalSlider;
         gui.MainUIPanel = main;
-        gui.TapToPlayText = Label("TapToPlayText", main);
+        gui.TapToPlayText = Label("TapToPlayText", Wire(Ui("PlayButton", main), "GUIManager.PlayNewGame"));
         gui.BestScoreText = Label("BestScoreText", main);
         gui.AudioImage = Picture("AudioImage", main);
+        Wire(gui.AudioImage.gameObject, "GUIManager.ToggleAudio");
+        Wire(Ui("ShipsButton", main), "GUIManager.ShowShips");
+        Wire(Ui("AchievementsButton", main), "GUIManager.ShowAchievements");
+        Wire(Ui("DebugSpot", main), "GUIManager.ToggleDebugWindow");
         gui.SelectedShipImage = Picture("SelectedShipImage", main);
         gui.FlagImage = Picture("FlagImage", main);
-        gui.LeaderboardBtn = Ui("LeaderboardButton", main);
+        gui.LeaderboardBtn = Wire(Ui("LeaderboardButton", main), "GUIManager.ShowLeaderBoard");
         gui.LeaderboardBtn.AddComponent<Animator>();
         gui.EndGameUIPanel = endGame;
         gui.ScoreLangText = Label("ScoreLangText", endGame);
@@ -111,14 +122,21 @@ public static class GameScene
         gui.HighScoreText = Label("HighScoreText", endGame);
         gui.ResearcherScoreCountText = Label("ResearcherScoreCountText", endGame);
         gui.NewHighScoreImage = Ui("NewHighScoreImage", endGame, false);
-        gui.ShareButton = Ui("ShareButton", endGame);
+        gui.ShareButton = Wire(Ui("ShareButton", endGame), "GUIManager.TakeScreenShotAndShare");
         gui.AudioImage2 = Picture("AudioImage2", endGame);
+        Wire(gui.AudioImage2.gameObject, "GUIManager.ToggleAudio");
+        Wire(Ui("PlayAgainButton", endGame), "GUIManager.PlayNewGame");
+        Wire(Ui("MainMenuButton", endGame), "GUIManager.ShowMainMenu");
         gui.ResearcherBonusSlider = level.ResearcherBonusSlider;
-        gui.EndGamePromotionalButtons = new[] { Ui("RewardVideoButton", endGame, false), Ui("OtherGameButton", endGame, false) };
+        gui.EndGamePromotionalButtons = new[]
+        {
+            Wire(Ui("RewardVideoButton", endGame, false), "GUIManager.PlayRewardVideo"),
+            Wire(Ui("OtherGameButton", endGame, false), "GUIManager.BrowseToGame")
+        };
         gui.ReseacherRewardVideoText = Label("ReseacherRewardVideoText", gui.EndGamePromotionalButtons[0]);
         gui.LootBoxCollectText = Label("LootBoxCollectText", endGame, false);
         gui.LootBoxCollectText.text = "Open your loot box!";
-        gui.LootBoxButton = Ui("LootBoxButton", endGame).AddComponent<Button>();
+        gui.LootBoxButton = Wire(Ui("LootBoxButton", endGame), "GUIManager.OpenTreasureChestPanel").GetComponent<Button>();
         gui.LootBoxButton.enabled = false;
         gui.ShipsPanel = ships;
         gui.Ships = Art("Ship", 14);
@@ -126,18 +144,21 @@ public static class GameScene
         gui.GhostShip = Art("GhostShip");
         gui.ShipsUIElements = Enumerable.Range(0, 14).Select(i =>
         {
-            var button = Ui("Ship" + i + "Button", ships);
+            var button = Wire(Ui("Ship" + i + "Button", ships), "GUIManager.SelectShip " + i);
             button.AddComponent<Image>();
-            button.AddComponent<Button>();
             Ui("LockImage", button, false).AddComponent<Image>().sprite = Art("Lock");
             return button;
         }).ToArray();
+        Wire(Ui("CloseShipsButton", ships), "GUIManager.HideShips");
         gui.NewShipPanel = newShip;
+        Wire(Ui("CloseNewShipButton", newShip), "GUIManager.CloseNewShipPanel");
         gui.NewShipImage = Picture("NewShipImage", newShip);
         gui.NewShipUnlockedText = Label("NewShipUnlockedText", newShip);
         gui.RateGamePanel = rate;
         gui.HavingFun = Label("HavingFun", rate);
         gui.RateUsNowText = Label("RateUsNowText", rate);
+        Wire(Ui("RateButton", rate), "GUIManager.RateGame");
+        Wire(Ui("CloseRateButton", rate), "GUIManager.CloseRateGame");
         gui.LootBoxPanel = lootBox;
         gui.LootboxImage = Picture("LootboxImage", lootBox);
         gui.LootBoxPrizeText = Label("LootBoxPrizeText", lootBox);
@@ -145,6 +166,7 @@ public static class GameScene
         gui.lootBox1PS = Ui("LootBoxParticles", lootBox).AddComponent<ParticleSystem>();
         gui.LootBoxClosedSprite = Art("LootBoxClosed");
         gui.LootBoxOpenSprite = Art("LootBoxOpen");
+        Wire(Ui("CloseLootBoxButton", lootBox), "GUIManager.CloseTreasureChestPanel");
         gui.Screenlogger = debugWindow;
         gui.AudioOnSprite = Art("AudioOn");
         gui.AudioOffSprite = Art("AudioOff");
@@ -159,12 +181,15 @@ public static class GameScene
 
         var purchaser = new GameObject("Purchaser").AddComponent<Purchaser>();
         purchaser.purchaseCanvas = purchase;
-        purchaser.purchaseButtonsText = new[] { "Buy1000Text", "Buy4000Text", "BuyNoAdsText" }.Select(n => Label(n, purchase)).ToArray();
+        purchaser.purchaseButtonsText = new[] { "1000researchers", "4000researchers", "no_ads" }
+            .Select(id => Label("Buy" + id + "Text", Wire(Ui("Buy" + id + "Button", purchase), "Purchaser.BuyProductID " + id))).ToArray();
+        Wire(Ui("ClosePurchaseButton", purchase), "Purchaser.ClosePurchasingCanvas");
         purchaser.rewardText = Label("RewardText", purchase);
-        purchaser.restoreButton = Ui("RestoreButton", purchase);
+        purchaser.restoreButton = Wire(Ui("RestoreButton", purchase), "Purchaser.RestorePurchases");
         purchaser.msgPanel = storeMessage;
         purchaser.msgText = Label("StoreMessageText", storeMessage);
-        purchaser.NoAdsOptions = Ui("NoAdsButton", main);
+        Wire(Ui("CloseMessageButton", storeMessage), "Purchaser.CloseMsgPanel");
+        purchaser.NoAdsOptions = Wire(Ui("NoAdsButton", main), "Purchaser.ShowPurchasingCanvas");
 
         new GameObject("Background").AddComponent<RepeatingBackground>().camera = camera;
         new GameObject("IceFloes", typeof(IceBreakingController));
@@ -230,6 +255,15 @@ public static class GameScene
         ui.transform.SetParent(parent.transform);
         ui.SetActive(active);
         return ui;
+    }
+
+    /// <summary>
+    /// Makes the object a button whose OnClick makes the given press.
+    /// </summary>
+    private static GameObject Wire(GameObject button, string onClick)
+    {
+        OnClick[button.AddComponent<Button>()] = onClick;
+        return button;
     }
 
     private static Text Label(string name, GameObject parent, bool active = true)

@@ -64,21 +64,28 @@ public static class Host
     }
 
     /// <summary>
-    /// A button's OnClick: calls the public method on the scene's component of that type.
+    /// A press on a button that the scene wires to this method: as in the engine, a hidden or
+    /// disabled button takes no click. Its OnClick calls the public method on the scene's component.
     /// </summary>
     private static void Press(string target, string argument)
     {
-        string[] parts = target.Split('.');
-        var component = parts.Length == 2
-            ? UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(c => c.GetType().Name == parts[0])
-            : null;
-        var method = component?.GetType().GetMethods()
-            .FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1));
-        if (method == null)
+        string onClick = argument == null ? target : target + " " + argument;
+        var buttons = GameScene.OnClick.Where(b => b.Value == onClick && b.Key != null).Select(b => b.Key).ToList();
+        if (buttons.Count == 0)
         {
-            Console.WriteLine("No such button: " + target);
+            Console.WriteLine("No such button: " + onClick);
             return;
         }
+        if (!buttons.Any(b => b.enabled && b.gameObject.activeInHierarchy))
+        {
+            Console.WriteLine(string.Format("{0} is {1}: the press does nothing", buttons[0].name,
+                buttons[0].gameObject.activeInHierarchy ? "disabled" : "not on screen"));
+            return;
+        }
+        string[] parts = target.Split('.');
+        var component = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().First(c => c.GetType().Name == parts[0]);
+        var method = component.GetType().GetMethods()
+            .First(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1));
         object[] args = argument == null
             ? null
             : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
@@ -126,7 +133,13 @@ public static class Host
             var text = child.GetComponent<Text>();
             var image = child.GetComponent<Image>();
             var slider = child.GetComponent<Slider>();
-            if (text != null && text.text != string.Empty)
+            var button = child.GetComponent<Button>();
+            if (button != null)
+            {
+                screen.Append(string.Format(" <{0}{1}{2}>", child.name, image != null && image.sprite != null ? "(" + image.sprite.name + ")" : "",
+                    button.enabled ? "" : " disabled"));
+            }
+            else if (text != null && text.text != string.Empty)
             {
                 screen.Append(string.Format(" {0}=\"{1}\"", child.name, text.text.Replace("\n", " ").Replace("\r", "")));
             }
@@ -138,7 +151,7 @@ public static class Host
             {
                 screen.Append(string.Format(" {0}={1}/{2}", child.name, slider.value, slider.maxValue));
             }
-            else if (child.GetComponent<Graphic>() == null && child.GetComponent<Button>() == null && !child.transform.Cast<Transform>().Any())
+            else if (child.GetComponent<Graphic>() == null && !child.transform.Cast<Transform>().Any())
             {
                 screen.Append(' ').Append(child.name);
             }

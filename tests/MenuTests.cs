@@ -61,9 +61,10 @@ public class MenuTests
         Assert.Equal("+ 5", Gui.ReseacherRewardVideoText.text);
 
         LevelManager.Instance.AddResearcher(15000 - 60);
+        Host.Execute("GUIManager.ShowMainMenu");
         Host.Execute("GUIManager.ShowShips");
         Assert.True(Unlocked(13));
-        Host.Execute("GUIManager.EndGame");
+        EndRun(1);
         Assert.Equal("+ 185", Gui.ReseacherRewardVideoText.text);
     }
 
@@ -81,6 +82,7 @@ public class MenuTests
     public void FirstAchievementIsCompletedOnlyOnce()
     {
         LaunchWithPlayer(new PlayerInfo(true) { ResearcherCount = 25 });
+        Host.Execute("GUIManager.ShowShips");
         Host.Execute("GUIManager.SelectShip 1");
         Host.Execute("GUIManager.SelectShip 2");
 
@@ -109,6 +111,7 @@ public class MenuTests
     {
         Play.Launch();
         EndRun(40);
+        Host.Execute("GUIManager.ShowMainMenu");
         Host.Execute("GUIManager.ShowLeaderBoard");
 
         Assert.Contains("Leaderboard 'DailyScoreBoard': best score 40", Play.Output.ToString());
@@ -144,6 +147,7 @@ public class MenuTests
         LevelManager.Instance.AddToScoreAndDisplayValue(ScoreIceType.Normal, 0, Vector3.zero, false);
         Play.SheetOnShip(false);
         Host.Play(1.6);
+        Host.Execute("GUIManager.ShowMainMenu");
         Host.Execute("GUIManager.ShowAchievements");
 
         Assert.Contains("ACHIEVEMENT_ID_SEAMAN: 10%", Play.Output.ToString());
@@ -151,15 +155,43 @@ public class MenuTests
     }
 
     [Fact]
-    public void RewardedVideoAddsResearchersAndSavesThem()
+    public void RewardedVideoAddsResearchersOnceAndSavesThem()
     {
         Play.Launch();
-        EndRun(1);
+        EndRunShowing(Gui.EndGamePromotionalButtons[0]);
+        Host.Execute("GUIManager.PlayRewardVideo");
         Host.Execute("GUIManager.PlayRewardVideo");
 
         Assert.Equal(1, LevelManager.Instance.ResearcherCount);
         Assert.Equal(1, Saved.ResearcherCount);
         Assert.False(Gui.EndGamePromotionalButtons[0].activeSelf);
+    }
+
+    [Fact]
+    public void LockedShipAndUnearnedLootBoxTakeNoPress()
+    {
+        Play.Launch();
+        Host.Execute("GUIManager.ShowShips");
+        Host.Execute("GUIManager.SelectShip 3");
+        EndRun(1);
+        Host.Execute("GUIManager.OpenTreasureChestPanel");
+
+        Assert.Equal("Ship0", Gui.SelectedShipImage.sprite.name);
+        Assert.False(LevelManager.Instance.Player.Achievements[0].IsCompleted);
+        Assert.False(Gui.LootBoxPanel.activeSelf);
+        Assert.Equal(1, LevelManager.Instance.Score);
+        Assert.Contains("Ship3Button is disabled: the press does nothing", Play.Output.ToString());
+    }
+
+    /// <summary>
+    /// Ends runs until the results panel shows the given promotional button, which it picks at random.
+    /// </summary>
+    private static void EndRunShowing(GameObject button)
+    {
+        for (int i = 0; i < 40 && !button.activeSelf; i++)
+        {
+            EndRun(1);
+        }
     }
 
     [Fact]
@@ -214,7 +246,7 @@ public class MenuTests
         Assert.False(LevelManager.Instance.NoAds);
         Assert.True(purchaser.NoAdsOptions.activeSelf);
 
-        Host.Execute("Purchaser.BuyProductID gold");
+        purchaser.BuyProductID("gold");
         Assert.Equal("Product unavailable", purchaser.msgText.text);
         Assert.True(purchaser.msgPanel.activeSelf);
 
@@ -237,25 +269,32 @@ public class MenuTests
     }
 
     [Fact]
-    public void LootBoxAddsAtLeastFiftyAndCountsTheScoreUp()
+    public void LootBoxEarnedByTheDailyAnimalsAddsAtLeastFiftyAndCountsTheScoreUp()
     {
-        Play.Launch();
-        EndRun(0);
+        LaunchWithPlayer(new PlayerInfo(true) { LootDay = DateTime.Now, LootLevel = 30, CurrentLootCount = 29 });
+        Host.Execute("GUIManager.PlayNewGame");
+        Play.IcebergOnShip(true, new IceInfo { ScoreIceType = ScoreIceType.Animal });
+        Host.Play(0.1);
+        Play.SheetOnShip(false);
+        Host.Play(1.6);
+        int score = LevelManager.Instance.Score;
         Host.Execute("GUIManager.OpenTreasureChestPanel");
-        Assert.Equal(50, LevelManager.Instance.Score);
+        Assert.Equal(score + 50, LevelManager.Instance.Score);
         Assert.True(Gui.LootBoxPanel.activeSelf);
 
         Host.Play(6);
         Assert.False(Gui.LootBoxPanel.activeSelf);
-        Assert.InRange(int.Parse(Gui.EndGameScoreText.text), 1, 49);
+        Assert.False(Gui.LootBoxButton.enabled);
+        Assert.InRange(int.Parse(Gui.EndGameScoreText.text), score + 1, score + 49);
         Host.Play(1.2);
-        Assert.Equal("50", Gui.EndGameScoreText.text);
+        Assert.Equal((score + 50).ToString(), Gui.EndGameScoreText.text);
     }
 
     [Fact]
     public void ShareSavesTheScreenshotAsAPng()
     {
         Play.Launch();
+        EndRun(1);
         Host.Execute("GUIManager.TakeScreenShotAndShare");
 
         byte[] png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "screenshot.png"));
@@ -273,6 +312,7 @@ public class MenuTests
         Assert.True(Gui.RateGamePanel.activeSelf);
 
         Host.Execute("GUIManager.RateGame");
+        EndRunShowing(Gui.EndGamePromotionalButtons[1]);
         Host.Execute("GUIManager.BrowseToGame");
 
         Assert.False(Gui.RateGamePanel.activeSelf);
