@@ -196,6 +196,7 @@ public static class GameScene
         var bottom = new GameObject("Bottom", typeof(BoxCollider2D));
         bottom.transform.position = new Vector3(0, -7);
         bottom.GetComponent<BoxCollider2D>().size = new Vector2(40, 1);
+        camera.AddComponent<ShipFollow>().Bottom = bottom.transform;
     }
 
     private static GameObject ShipPrefab(GameObject explosion)
