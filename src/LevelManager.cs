@@ -701,15 +701,14 @@ public class LevelManager : Singleton<LevelManager>
     }
 
     /// <summary>
-    /// After a breakable sheet, the next call always returns unbreakable, and that one counts in
-    /// the run. Once _unbreakableIceInARow reaches the limit of 2, a breakable sheet is forced.
-    /// Otherwise it is a coin flip.
+    /// After a breakable sheet, the next call always returns unbreakable, and that one is not
+    /// counted in the run. Once _unbreakableIceInARow reaches the limit of 2, a breakable sheet is
+    /// forced. Otherwise it is a coin flip.
     /// </summary>
     public bool IsBreakableIce()
     {
         if (isIceBreakable)
         {
-            ++_unbreakableIceInARow;
             isIceBreakable = !isIceBreakable;
             return isIceBreakable;
         }        

@@ -138,15 +138,21 @@ public class PlayTests
     }
 
     [Fact]
-    public void NeverMoreThanTwoSolidSheetsInARow()
+    public void BreakableSheetIsFollowedBySolidAndAtMostThreeSolidSheetsComeInARow()
     {
         Play.Launch();
+        bool previous = false;
         int run = 0;
+        int longest = 0;
         for (int i = 0; i < 2000; i++)
         {
-            run = LevelManager.Instance.IsBreakableIce() ? 0 : run + 1;
-            Assert.True(run <= 2);
+            bool breakable = LevelManager.Instance.IsBreakableIce();
+            Assert.False(previous && breakable);
+            run = breakable ? 0 : run + 1;
+            longest = System.Math.Max(longest, run);
+            previous = breakable;
         }
+        Assert.Equal(3, longest);
     }
 
     [Fact]
