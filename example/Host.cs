@@ -70,7 +70,7 @@ public static class Host
     private static void Press(string target, string argument)
     {
         string onClick = argument == null ? target : target + " " + argument;
-        var buttons = GameScene.OnClick.Where(b => b.Value == onClick && b.Key != null).Select(b => b.Key).ToList();
+        var buttons = GameScene.OnClick.Where(b => b.Value == onClick).Select(b => b.Key).ToList();
         if (buttons.Count == 0)
         {
             Console.WriteLine("No such button: " + onClick);
