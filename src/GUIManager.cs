@@ -769,11 +769,12 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
     }
 
     /// <summary>
-    /// This can run twice, once from the button and once from the 5 s timer. Each call restarts the
-    /// score count-up.
+    /// Runs once, from the button or from the 5 s timer: it stops the loot box's timers, so a panel
+    /// closed early is not closed again during the next run.
     /// </summary>
     public void CloseTreasureChestPanel()
     {
+        StopAllCoroutines();
         LootBoxPanel.SetActive(false);
         LootBoxCollectText.gameObject.SetActive(false);
         LootBoxButton.enabled = false;

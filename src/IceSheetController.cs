@@ -202,6 +202,7 @@ public class IceSheetController : MonoBehaviour
         }
         
         _spriteRenderer.enabled = false;
+        GetComponent<Collider2D>().enabled = false;
         StartCoroutine(DestroySelfAfter(time));
     }
 

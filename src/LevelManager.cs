@@ -243,9 +243,10 @@ public class LevelManager : Singleton<LevelManager>
         {
             _currentLevel = 5;
         }
+        LootBoxLevel = _playerInfo.LootBoxLevel;
         // The loot goal is daily. On the first load of a new calendar day (local time), the target
-        // goes back to 30 and the counter to 0. Within the same day, both carry over from the
-        // saved player.
+        // goes back to 30 and the counter and LootBoxLevel to 0. Within the same day, they carry
+        // over from the saved player.
         if (_playerInfo.LootDay.Date != DateTime.Now.Date)
         {
             _playerInfo.LootDay = DateTime.Now;
@@ -325,8 +326,7 @@ public class LevelManager : Singleton<LevelManager>
             if (_currentGameAnimalCounter >= _currentGameAnimalTarget)
             {
                 _currentGameAnimalCounter = 0;
-                // Once LootBoxLevel is 0, a saved target above 30 would give a next target of 0. A
-                // counter at or above 0 then meets that target again on the next animal.
+                // LootBoxLevel is saved with the target, so a restart the same day keeps the steps.
                 if (_currentGameAnimalTarget <= 30)
                 {
                     _currentGameAnimalTarget = 65;
@@ -1336,11 +1336,12 @@ public class LevelManager : Singleton<LevelManager>
         _playerInfo.TotalResearchersPickup = TotalResearchersPickup;
         _playerInfo.TotalAnimalsPickedup = TotalAnimalsPickedup;
         _playerInfo.TotalWhalesFreed = TotalWhalesFreed;
-        // The loot counter and target are saved along with the level, so the daily loot progress
-        // survives restarts within the same day.
+        // The loot counter, target and LootBoxLevel are saved along with the level, so the daily
+        // loot progress survives restarts within the same day.
         _playerInfo.CurrentLevel = _currentLevel;
         _playerInfo.CurrentLootCount =  _currentGameAnimalCounter;
         _playerInfo.LootLevel = _currentGameAnimalTarget;
+        _playerInfo.LootBoxLevel = LootBoxLevel;
 
         _presistenceHelper.SavePlayer(_playerInfo);        
     }

@@ -33,6 +33,7 @@ public class PlayerInfo{
     public DateTime LootDay { get; set; }
     public int LootLevel { get; set; }
     public int CurrentLootCount { get; set; }
+    public int LootBoxLevel { get; set; }
     
     public List<AchievementItem> Achievements { get; set; }
 

@@ -268,8 +268,11 @@ public class MenuTests
         Assert.False(UnityEngine.Object.FindObjectOfType<Purchaser>().NoAdsOptions.activeSelf);
     }
 
-    [Fact]
-    public void LootBoxEarnedByTheDailyAnimalsAddsAtLeastFiftyAndCountsTheScoreUp()
+    /// <summary>
+    /// Ends a run in which the player, one animal short of the daily 30, picks up an animal; returns
+    /// the run's score, with the loot box button on the results.
+    /// </summary>
+    private static int EndRunEarningTheLootBox()
     {
         LaunchWithPlayer(new PlayerInfo(true) { LootDay = DateTime.Now, LootLevel = 30, CurrentLootCount = 29 });
         Host.Execute("GUIManager.PlayNewGame");
@@ -277,7 +280,13 @@ public class MenuTests
         Host.Play(0.1);
         Play.SheetOnShip(false);
         Host.Play(1.6);
-        int score = LevelManager.Instance.Score;
+        return LevelManager.Instance.Score;
+    }
+
+    [Fact]
+    public void LootBoxEarnedByTheDailyAnimalsAddsAtLeastFiftyAndCountsTheScoreUp()
+    {
+        int score = EndRunEarningTheLootBox();
         Host.Execute("GUIManager.OpenTreasureChestPanel");
         Assert.Equal(score + 50, LevelManager.Instance.Score);
         Assert.True(Gui.LootBoxPanel.activeSelf);
@@ -288,6 +297,29 @@ public class MenuTests
         Assert.InRange(int.Parse(Gui.EndGameScoreText.text), score + 1, score + 49);
         Host.Play(1.2);
         Assert.Equal((score + 50).ToString(), Gui.EndGameScoreText.text);
+
+        // The next goal, 65 animals, carries over to a restart the same day, and the one after it
+        // is 50.
+        Play.Relaunch();
+        Host.Execute("GUIManager.PlayNewGame");
+        for (int i = 0; i < 65; i++)
+        {
+            LevelManager.Instance.AddToScoreAndDisplayValue(ScoreIceType.Animal, 0, Vector3.zero, true);
+        }
+        Assert.Equal(50, LevelManager.Instance.AnimalSlider.maxValue);
+    }
+
+    [Fact]
+    public void LootBoxClosedEarlyLeavesTheNextRunPlaying()
+    {
+        EndRunEarningTheLootBox();
+        Host.Execute("GUIManager.OpenTreasureChestPanel");
+        Host.Execute("GUIManager.CloseTreasureChestPanel");
+        Host.Execute("GUIManager.PlayNewGame");
+        Host.Play(5.5);
+
+        Assert.True(LevelManager.Instance.IsPlaying);
+        Assert.False(Gui.EndGameUIPanel.activeSelf);
     }
 
     [Fact]

@@ -135,6 +135,13 @@ public class PlayTests
         Assert.True(LevelManager.Instance.IsPlaying);
         Assert.False(Play.Ship.IsShipPoweredUp);
         Assert.False(sheet.GetComponent<SpriteRenderer>().enabled);
+
+        // Until it goes, the removed sheet is no obstacle: the ship coming back onto it sails on.
+        sheet.transform.position = Play.Ship.transform.position - new Vector3(3, 0, 0);
+        Host.Play(0);
+        sheet.transform.position = Play.Ship.transform.position;
+        Host.Play(0.1);
+        Assert.True(LevelManager.Instance.IsPlaying);
     }
 
     [Fact]
