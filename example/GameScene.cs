@@ -209,7 +209,7 @@ public static class GameScene
         controller.PowerUpOffAudio = Clip("PowerUpOff");
         ship.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
         Child("Shield", ship, typeof(SpriteRenderer));
-        Child("CrashPS", ship, typeof(ParticleSystem));
+        Child("CrashPS", ship, typeof(ParticleSystem)).SetActive(true);
         return Engine.Prefab(ship);
     }
 

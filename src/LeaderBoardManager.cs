@@ -12,7 +12,7 @@ public class LeaderBoardManager : MonoBehaviour {
 	public string leaderboard;
 	float _sessionHighScore;
 
-	string[] _iosLeaderboards = { "SundayMonstarLB", "MondayMonstarLB", "TuesdayMonstarLB", "WednesdayMonstarLB", "ThursdayMonstarLB", "FridayMonstar", "SaturdayMonstarLB" };
+	string[] _iosLeaderboards = { "SundayMonstarLB", "MondayMonstarLB", "TuesdayMonstarLB", "WednesdayMonstarLB", "ThursdayMonstarLB", "FridayMonstarLB", "SaturdayMonstarLB" };
 
 	public bool IsAuthenticated { get; set; }
 	public bool ClearCache { get; set; }

@@ -267,7 +267,7 @@ public class LevelManager : Singleton<LevelManager>
             _numberOfIceSheetsToBreak += 1;
             PunchFadeText(PunchScaleText, "+" + amount.ToString(), 1f);
             StartCoroutine(SetActiveFalseAfter(0.51f, PunchScaleText.gameObject));
-            if (_numberOfIceSheetsToBreak >= _currentLevel)
+            if (_numberOfIceSheetsToBreak == _currentLevel)
             {
                 // This is the level-up slow motion. The fixed step is scaled together with the
                 // time scale, so physics still runs the same number of steps per game second. At a
@@ -277,7 +277,8 @@ public class LevelManager : Singleton<LevelManager>
                 
                 // WaitForSeconds counts scaled time, so 0.1 s at a scale of 0.2 lasts about 0.5 s
                 // of real time. The level number and the sheet counter only change when that
-                // coroutine resumes. Until then, further sheets keep adding to the old counter.
+                // coroutine resumes. Until then, further sheets keep adding to the old counter, past
+                // the level, and start no second level-up.
                 StartCoroutine(NormalTimeAfter(0.1f));
                 // This shows the level that NormalTimeAfter will set. _currentLevel itself is not
                 // raised here.
@@ -291,7 +292,7 @@ public class LevelManager : Singleton<LevelManager>
                 }
             }
             NextLevelText.text = _numberOfIceSheetsToBreak.ToString();
-            
+            NextLevelSlider.value = _numberOfIceSheetsToBreak;
         }
         else if (scoreType == ScoreIceType.ResearchTeam)
         {
@@ -1147,9 +1148,8 @@ public class LevelManager : Singleton<LevelManager>
         // Deactivating and reactivating restarts the effect on the same Text when it is triggered
         // again before the fade ends.
         textobj.gameObject.SetActive(false);
-        // Color channels are floats where 1 is fully opaque. 255 clamps to opaque for display, and
-        // the fade starts from that value.
-        textobj.color = new Color(textobj.color.r, textobj.color.g, textobj.color.b, 255);
+        // Color channels are floats where 1 is fully opaque; the fade starts from opaque.
+        textobj.color = new Color(textobj.color.r, textobj.color.g, textobj.color.b, 1);
         textobj.rectTransform.localScale = new Vector3(1, 1, 0);
         
         textobj.text = text;
@@ -1162,7 +1162,7 @@ public class LevelManager : Singleton<LevelManager>
     {
         if (textobj == null) { return; }
         textobj.gameObject.SetActive(false);
-        textobj.color = new Color(textobj.color.r, textobj.color.g, textobj.color.b, 255);
+        textobj.color = new Color(textobj.color.r, textobj.color.g, textobj.color.b, 1);
         textobj.rectTransform.localScale = new Vector3(1, 1, 0);
                 
         textobj.text = text;

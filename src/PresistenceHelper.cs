@@ -65,8 +65,7 @@ public class PresistenceHelper
 
     public PlayerInfo ReadPlayerPlainText()
     {
-        var filename = string.Format("{0}/player.data.txt",
-         Application.persistentDataPath);
+        var filename = _path + ".txt";
 
         if (!File.Exists(filename))
         {

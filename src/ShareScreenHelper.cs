@@ -24,6 +24,7 @@ public class ShareScreenHelper
         screenImage.Apply();
         //Save the screenshot as Screenshot.png in persistentDataPath
         byte[] imageBytes = screenImage.EncodeToPNG();
+        Object.Destroy(screenImage);
         _path = Application.persistentDataPath + "/screenshot.png";
         File.WriteAllBytes(_path, imageBytes);
         _body = string.Format("{0}\nAvailable on Android: {1}", _body, _googlePlayUrl);

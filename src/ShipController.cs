@@ -198,6 +198,7 @@ public class ShipController : MonoBehaviour
         _isOnLeftSide = false;
         transform.position = shipInitialPosition;
         _isMoving = false;
+        _shipDirection = ShipDirection.Forward;
 
         _isResetting = false;
     }
@@ -217,7 +218,9 @@ public class ShipController : MonoBehaviour
         
         foreach (Transform child in transform)
         { 
-            child.gameObject.SetActive(isOn);
+            // The crash effect stays on, so _ps.Play() still shows it after a power-up.
+            if (!child.gameObject.name.Contains("CrashPS"))
+                child.gameObject.SetActive(isOn);
         }
 
         if(LevelManager.Instance.IsAudioOn){

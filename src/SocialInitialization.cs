@@ -39,7 +39,7 @@ public class SocialInitialization : MonoBehaviour
             return;
         }
 
-        GameManager.Instance.IsAuthenticated = false;
+        GameManager.Instance.IsAuthenticated = Social.localUser.authenticated;
 
         if (!Social.localUser.authenticated)
         {
