@@ -88,15 +88,13 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
         try{
             // Iterate through all the products identifiers, getting their price information.
-            var products = m_StoreController.products.all;
-
-            var cherryPack = m_StoreController.products.WithID(kProductID1000researchers);
-            var hamburgPack = m_StoreController.products.WithID(kProductID4000researchers);
+            var researchers1000Product = m_StoreController.products.WithID(kProductID1000researchers);
+            var researchers4000Product = m_StoreController.products.WithID(kProductID4000researchers);
             var noAdsProduct = m_StoreController.products.WithID(kProductIDNoAds);
 
-            purchaseButtonsText[0].text = string.Format("{0} \n\r{1}", cherryPack.metadata.localizedDescription, cherryPack.metadata.localizedPriceString);
+            purchaseButtonsText[0].text = string.Format("{0} \n\r{1}", researchers1000Product.metadata.localizedDescription, researchers1000Product.metadata.localizedPriceString);
             purchaseButtonsText[1].text =
-                string.Format("{0} \n\r{1}", hamburgPack.metadata.localizedDescription, hamburgPack.metadata.localizedPriceString);
+                string.Format("{0} \n\r{1}", researchers4000Product.metadata.localizedDescription, researchers4000Product.metadata.localizedPriceString);
             purchaseButtonsText[2].text =
                 string.Format("{0} \n\r{1}", noAdsProduct.metadata.localizedDescription, noAdsProduct.metadata.localizedPriceString);
             
@@ -144,7 +142,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
                 // ... report the product look-up failure situation  
                 print("BuyProductID: FAIL. Not purchasing product, either is not found or is not available for purchase");
 
-                msgText.text = string.Format("{0}", "Product unavailable");
+                msgText.text = "Product unavailable";
                 msgPanel.SetActive(true);
             }
         }
@@ -155,7 +153,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
             // retrying initiailization.
             print("BuyProductID FAIL. Not initialized.");
 
-            msgText.text = string.Format("{0}", "Unable to connect to the store");
+            msgText.text = "Unable to connect to the store";
             msgPanel.SetActive(true);
         }
     }
