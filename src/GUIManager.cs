@@ -44,7 +44,7 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
     public AudioClip LootboxAudioClip;
     public AudioClip ScoreCountingUpAudioClip;
 
-	LeaderBoardManager _leadBoardManager;
+	LeaderBoardManager _leaderBoardManager;
     public GameObject[] EndGamePromotionalButtons;
 	
 	/// <summary>
@@ -58,7 +58,7 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
 	/// only raised, never lowered.
 	/// </summary>
 	int _previousMaxShip = 0;
-    private int _reseacherVideoRewardAmount = 1;
+    private int _researcherVideoRewardAmount = 1;
 
     private int _debugCount = 0;
     public Text TapToPlayText;
@@ -99,7 +99,7 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
 	{
         SetLocalization();
         _shareScreenHelper = new ShareScreenHelper();
-		_leadBoardManager = GetComponent<LeaderBoardManager>();
+		_leaderBoardManager = GetComponent<LeaderBoardManager>();
 
         StartCoroutine(LoadShipInfoAfter(0.1f));
     }
@@ -132,7 +132,7 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
             _isAdRewardedAndClosed = false;
             // The amount comes from the researcher count at the last EndGame. For example, 60
             // researchers give +5, as set by SetResearcherVideoRewardAmount.
-            Singleton<LevelManager>.Instance.AddResearcher(_reseacherVideoRewardAmount);
+            Singleton<LevelManager>.Instance.AddResearcher(_researcherVideoRewardAmount);
             Singleton<AdManager>.Instance.RequestRewardVideo();
             Singleton<LevelManager>.Instance.SetTimeToInterstial();
             Singleton<LevelManager>.Instance.SaveGame();
@@ -144,22 +144,22 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
         if (_countupSliders)
         {
             sliderPointAnimTimer += Time.deltaTime;
-            float AnimalSliderDuration = sliderPointAnimTimer / sliderPointAnimDurationSec;
+            float animalSliderProgress = sliderPointAnimTimer / sliderPointAnimDurationSec;
             // The slider fills from 0 to the loot count over 1.5 s. At 0.75 s it shows half, so a
             // count of 8 displays 4. The int cast truncates each frame's value.
-            int AnimalSliderValue = (int) Mathf.Lerp(0f, Singleton<LevelManager>.Instance.Player.CurrentLootCount, AnimalSliderDuration);
-            AnimalSlider.value = AnimalSliderValue;
-            if (AnimalSliderDuration >= 1)
+            int animalSliderValue = (int) Mathf.Lerp(0f, Singleton<LevelManager>.Instance.Player.CurrentLootCount, animalSliderProgress);
+            AnimalSlider.value = animalSliderValue;
+            if (animalSliderProgress >= 1)
             {
                 _countupSliders = false;
                 sliderPointAnimTimer = 0;
             }
 
             ResearcherPointAnimTimer += Time.deltaTime;
-            float ResearcherSliderAnimDuration = ResearcherPointAnimTimer / ResearcherPointAnimDurationSec;
-            int ResearcherSliderValue = (int)Mathf.Lerp(0f, Singleton<LevelManager>.Instance.Player.ResearcherCount, ResearcherSliderAnimDuration);
-            ResearcherBonusSlider.value = ResearcherSliderValue;
-            if (ResearcherSliderAnimDuration >= 1)
+            float researcherSliderProgress = ResearcherPointAnimTimer / ResearcherPointAnimDurationSec;
+            int researcherSliderValue = (int)Mathf.Lerp(0f, Singleton<LevelManager>.Instance.Player.ResearcherCount, researcherSliderProgress);
+            ResearcherBonusSlider.value = researcherSliderValue;
+            if (researcherSliderProgress >= 1)
             {
                 // Both sliders share a 1.5 s duration and tick together, so clearing the flag in
                 // either branch stops both at the same frame.
@@ -171,12 +171,12 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
         if (_isCountingScoreUp)
         {
             pointAnimTimer += Time.deltaTime;
-            float pointAnimDuration = pointAnimTimer / pointAnimDurationSec;
+            float pointAnimProgress = pointAnimTimer / pointAnimDurationSec;
             // The displayed score runs from the pre-bonus score up to the current score over 2 s.
             // For example, 400 going to 480 shows 440 at the 1 s mark.
-            int currentScoreValue = (int)Mathf.Lerp(scoreBeforeBonus, Singleton<LevelManager>.Instance.Score, pointAnimDuration);
+            int currentScoreValue = (int)Mathf.Lerp(scoreBeforeBonus, Singleton<LevelManager>.Instance.Score, pointAnimProgress);
             EndGameScoreText.text = currentScoreValue.ToString();
-            if (pointAnimDuration >= 1)
+            if (pointAnimProgress >= 1)
             {
                 _isCountingScoreUp = false;
                 pointAnimTimer = 0;
@@ -200,14 +200,14 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
 	public void ShowLeaderBoard()
 	{
         if (!_LeaderboardClicked) {
-            Animator leadrboardAnim = LeaderboardBtn.GetComponent<Animator>();
-            leadrboardAnim.enabled = false;
+            Animator leaderboardAnim = LeaderboardBtn.GetComponent<Animator>();
+            leaderboardAnim.enabled = false;
 
             _LeaderboardClicked = true;
             LeaderboardBtn.transform.localScale = new Vector3(1f, 1f, 1f);
         }
 
-        _leadBoardManager.OnShowLeaderBoard();
+        _leaderBoardManager.OnShowLeaderBoard();
         LogAnalyticsEvent("LeaderboardClick");
     }
 
@@ -279,7 +279,7 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
 
         EndGameUIPanel.SetActive (true);
     
-		_leadBoardManager.UpdateDailyScore (score);
+		_leaderBoardManager.UpdateDailyScore (score);
 		ShareButton.SetActive (true);
 
         // HasNewShip raises _previousMaxShip, and that value is saved as MaxAvailableShip before
@@ -294,8 +294,8 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
         }
 
         if (!_LeaderboardClicked) {
-            Animator leadrboardAnim = LeaderboardBtn.GetComponent<Animator>();
-            leadrboardAnim.enabled = true;
+            Animator leaderboardAnim = LeaderboardBtn.GetComponent<Animator>();
+            leaderboardAnim.enabled = true;
         }
 
         if (Singleton<LevelManager>.Instance.ShowLootBoxButton)
@@ -573,54 +573,54 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
     /// </summary>
     private void SetResearcherVideoRewardAmount()
     {
-        _reseacherVideoRewardAmount = 1;
+        _researcherVideoRewardAmount = 1;
         int researcherCount = Singleton<LevelManager>.Instance.ResearcherCount;
         if (researcherCount >= 25 && researcherCount < 50)
         {
-            _reseacherVideoRewardAmount = 3;
+            _researcherVideoRewardAmount = 3;
         }
         else if (researcherCount >= 50 && researcherCount < 100)
         {
-            _reseacherVideoRewardAmount = 5;
+            _researcherVideoRewardAmount = 5;
         }
         else if (researcherCount >= 100 && researcherCount < 200)
         {
-            _reseacherVideoRewardAmount = 8;
+            _researcherVideoRewardAmount = 8;
         }
         else if (researcherCount >= 200 && researcherCount < 500)
         {
-            _reseacherVideoRewardAmount = 15;
+            _researcherVideoRewardAmount = 15;
         }
         else if (researcherCount >= 500 && researcherCount < 1000)
         {
-            _reseacherVideoRewardAmount = 20;
+            _researcherVideoRewardAmount = 20;
         }
         else if (researcherCount >= 1000 && researcherCount < 1600)
         {
-            _reseacherVideoRewardAmount = 25;
+            _researcherVideoRewardAmount = 25;
         }
         else if (researcherCount >= 1600 && researcherCount < 2500)
         {
-            _reseacherVideoRewardAmount = 50;
+            _researcherVideoRewardAmount = 50;
         }
         else if (researcherCount >= 2500 && researcherCount < 5000)
         {
-            _reseacherVideoRewardAmount = 100;
+            _researcherVideoRewardAmount = 100;
         }
         else if (researcherCount >= 5000 && researcherCount < 7500)
         {
-            _reseacherVideoRewardAmount = 125;
+            _researcherVideoRewardAmount = 125;
         }
         else if (researcherCount >= 7500 && researcherCount < 11000)
         {
-            _reseacherVideoRewardAmount = 150;
+            _researcherVideoRewardAmount = 150;
         }
         else if (researcherCount >= 11000)
         {
-            _reseacherVideoRewardAmount = 185;
+            _researcherVideoRewardAmount = 185;
         }
 
-        ReseacherRewardVideoText.text = "+ " + _reseacherVideoRewardAmount.ToString();
+        ReseacherRewardVideoText.text = "+ " + _researcherVideoRewardAmount.ToString();
     }
 
     /// <summary>
@@ -704,12 +704,12 @@ public class GUIManager : MoreMountains.Tools.Singleton<GUIManager>
     {
         LootboxImage.sprite = LootBoxClosedSprite;
         LootBoxPrizeText.text = string.Empty;
-        int upDown = UnityEngine.Random.Range(0, 10);
-        float[] randomizer = new float[] { 0.1f, 0.1f, 0.1f, 0.1f, 0.1f, 0.2f, 0.2f, 0.2f, 0.3f, 0.3f };
+        int bonusIndex = UnityEngine.Random.Range(0, 10);
+        float[] bonusShares = new float[] { 0.1f, 0.1f, 0.1f, 0.1f, 0.1f, 0.2f, 0.2f, 0.2f, 0.3f, 0.3f };
         // The bonus is 10–30 % of the score, weighted toward 10 %, scaled by 1 + 0.1 ×
         // LootBoxLevel. For example, a score of 1000 at 20 % with level 2 gives 1000 × 0.2 × 1.2 =
         // 240.
-        int bonus = (int) ( (Singleton<LevelManager>.Instance.Score * randomizer[upDown]) * (1 + (Singleton<LevelManager>.Instance.LootBoxLevel * 0.1f)) );
+        int bonus = (int) ( (Singleton<LevelManager>.Instance.Score * bonusShares[bonusIndex]) * (1 + (Singleton<LevelManager>.Instance.LootBoxLevel * 0.1f)) );
         // Rounds to the nearest ten, so 244 becomes 240. The result has a floor of 50 points.
         bonus = bonus.RoundOff();
         if (bonus < 50)
