@@ -172,7 +172,7 @@ public class LevelManager : Singleton<LevelManager>
     private int _currentLevel = 5;
     private bool isMsgShowing;
     private float baseSpeed = 1.2f;
-    private int _maxUnbreakaleIceInARow= 2;
+    private int _maxUnbreakableIceInARow= 2;
     private bool _badIcebergAlternateLane;
 
     void Start()
@@ -285,7 +285,7 @@ public class LevelManager : Singleton<LevelManager>
                 int showLevel = _currentLevel + 1;
                 PunchFadeText(LevelUpText, String.Format("Level {0}!", showLevel), 0.5f);
                 StartCoroutine(SetActiveFalseAfter(0.51f, LevelUpText.gameObject));
-                if (Singleton<LevelManager>.Instance.IsAudioOn)
+                if (IsAudioOn)
                 {
                     this.SFXAudioSource.clip = this.LevelUpAudioClip;
                     this.SFXAudioSource.Play();
@@ -413,7 +413,7 @@ public class LevelManager : Singleton<LevelManager>
 
     public void SpawnShip()
     {
-        _ship = GameObject.Instantiate(_shipPrefab) as GameObject;
+        _ship = GameObject.Instantiate(_shipPrefab);
         _ship.SetActive(false);
         SpriteRenderer shipSprite = _ship.GetComponent<SpriteRenderer>();
         shipSprite.sprite = ShipSprites[_playerInfo.CurrentShip];
@@ -435,9 +435,8 @@ public class LevelManager : Singleton<LevelManager>
         // At most one iceberg spawns per second. Within that gate, bad icebergs take priority,
         // then good ones, then atomic. So a due good or atomic iceberg waits while bad ones keep
         // coming due.
-        TimeSpan diff1 = DateTime.Now - _lastIcebergSpawnTime;
-        double totalSeconds = diff1.TotalSeconds;
-        bool iceberSpawned = false;
+        double totalSeconds = (DateTime.Now - _lastIcebergSpawnTime).TotalSeconds;
+        bool icebergSpawned = false;
         if (totalSeconds < 1)
         {
             return;
@@ -448,17 +447,17 @@ public class LevelManager : Singleton<LevelManager>
         {
             _lastIcebergSpawnTime = DateTime.Now;
             SpawnBadIceberg();
-            iceberSpawned = true;
+            icebergSpawned = true;
 
         }
-        if (!iceberSpawned && DateTime.Now> _goodIcebergSpawnTime)
+        if (!icebergSpawned && DateTime.Now> _goodIcebergSpawnTime)
         {
             _lastIcebergSpawnTime = DateTime.Now;
             SpawnGoodIceberg();
-            iceberSpawned = true;
+            icebergSpawned = true;
         }
 
-        if (!iceberSpawned && DateTime.Now > _timeToAtomicIceberg)
+        if (!icebergSpawned && DateTime.Now > _timeToAtomicIceberg)
         {
             _lastIcebergSpawnTime = DateTime.Now;
             // SpawnAtomicIceberg overwrites this with its own _timeToAtomicIcebergSeconds (90), so
@@ -514,10 +513,10 @@ public class LevelManager : Singleton<LevelManager>
                 break;
             default:
                 secondsUntilSpawn = UnityEngine.Random.Range(4f, 7);
-                // Random.Range with ints excludes the upper bound, so side is 0–4 and only 4
+                // Random.Range with ints excludes the upper bound, so sizeRoll is 0–4 and only 4
                 // passes. That makes one spawn in five big, with a short 1–3 s follow-up.
-                int side = UnityEngine.Random.Range(0, 5); // 20% will be big either side
-                if (side > 3f)
+                int sizeRoll = UnityEngine.Random.Range(0, 5); // 20% will be big either side
+                if (sizeRoll > 3)
                 {
                     oneIceSize = 1.5f;
                     secondsUntilSpawn = UnityEngine.Random.Range(1f, 3f);
@@ -551,9 +550,9 @@ public class LevelManager : Singleton<LevelManager>
     void SpawnGoodIceberg()
     {
         float timeUntilNext = UnityEngine.Random.Range(0.7f, 2f);
-        // randomSide is 0–3, so half of good icebergs are big. Big ones add a difficulty bonus of
+        // sizeRoll is 0–3, so half of good icebergs are big. Big ones add a difficulty bonus of
         // 1.
-        int randomSide = UnityEngine.Random.Range(0, 4);
+        int sizeRoll = UnityEngine.Random.Range(0, 4);
         _goodIcebergSpawnTime = DateTime.Now.AddSeconds(timeUntilNext);
 
         GameObject newObject = GameObject.Instantiate(_icebergPrefab);
@@ -568,7 +567,7 @@ public class LevelManager : Singleton<LevelManager>
         }
         int addDifficultyBonus = 0;
         float oneIceSize = 0.5f;
-        if (randomSide >= 2f)
+        if (sizeRoll >= 2)
         {
             oneIceSize = 1.5f;
             addDifficultyBonus = 1;
@@ -579,17 +578,17 @@ public class LevelManager : Singleton<LevelManager>
             //Give more team research with OneAndAHalf + levels
             int min = (int)((addDifficultyBonus+1+CurrentShip) * 0.6);
             int max = (int)((addDifficultyBonus+1+CurrentShip) * 1.4);
-            int base100point = UnityEngine.Random.Range(min, max);
+            int researchers = UnityEngine.Random.Range(min, max);
             // Small ship indices can make min and max both 0 and Range return 0, so at least one
             // researcher is guaranteed.
-            if (base100point <= 0)
+            if (researchers <= 0)
             {
-                base100point = 1;
+                researchers = 1;
             }
             // For researcher icebergs, the bonus becomes the researcher count. AddToScore returns
             // it as the amount added to ResearcherCount.
-            addDifficultyBonus = base100point;
-            iceInfo.Points = base100point;
+            addDifficultyBonus = researchers;
+            iceInfo.Points = researchers;
         }
         iceController.InitializeObstacle(true, iceInfo);
         iceController.DifficultyBonus = addDifficultyBonus;
@@ -646,7 +645,7 @@ public class LevelManager : Singleton<LevelManager>
         // This picks only from the first four prefabs, whatever the difficulty. _mainIcePrebfabs
         // must hold at least four entries.
         int prefabIndex = UnityEngine.Random.Range(0, 4);
-        GameObject newIceSheet = GameObject.Instantiate(_mainIcePrebfabs[prefabIndex]) as GameObject;
+        GameObject newIceSheet = GameObject.Instantiate(_mainIcePrebfabs[prefabIndex]);
         newIceSheet.name = "IceSheet 1";
         IceSheetController iceController = newIceSheet.GetComponent<IceSheetController>();
         float iceHeight = iceController.GetHeight();
@@ -716,7 +715,7 @@ public class LevelManager : Singleton<LevelManager>
         
         // AdjustGameDifficulty also raises _unbreakableIceInARow, which brings the forced
         // breakable sheet sooner.
-        if (_unbreakableIceInARow >= _maxUnbreakaleIceInARow)
+        if (_unbreakableIceInARow >= _maxUnbreakableIceInARow)
         {
             isIceBreakable = true;
             _unbreakableIceInARow = 0;
@@ -754,7 +753,7 @@ public class LevelManager : Singleton<LevelManager>
         AnimalSlider.maxValue = _currentGameAnimalTarget;
         // This resets the session values only. Lifetime totals, the loot counter and _currentLevel
         // carry across games.
-        Singleton<LevelManager>.Instance.Score = 0;
+        Score = 0;
         ResearcherSessionCount = 0;
         _currentDifficultyLevel = 0;
         _nauticalMilesTraveled = 0.0f;
@@ -839,7 +838,7 @@ public class LevelManager : Singleton<LevelManager>
 
     public IceInfo GetIceSheetSprite(bool isBreakableIce, IceSizeType iceSizeType)
     {
-        return GetNoramlIceSprite(isBreakableIce, iceSizeType);
+        return GetNormalIceSprite(isBreakableIce, iceSizeType);
     }
 
     public DateTime GetTimeForResearcher()
@@ -852,7 +851,7 @@ public class LevelManager : Singleton<LevelManager>
         _timeToResearcher = DateTime.Now.AddSeconds(_timeToResearcherSeconds);
     }
     
-    private IceInfo GetNoramlIceSprite(bool isBreakableIce, IceSizeType iceSizeType)
+    private IceInfo GetNormalIceSprite(bool isBreakableIce, IceSizeType iceSizeType)
     {
         IceInfo icesheetInfo = new IceInfo();
         
@@ -1306,17 +1305,16 @@ public class LevelManager : Singleton<LevelManager>
         _currentDifficultyLevel += 1;
         _speedIncreaseCounter += 1;
         iTween.PunchScale(ShipSpeedText.gameObject, new Vector3(1.25f, 1.25f, 1), 1f);
-        SpriteRenderer shipSprite = _ship.GetComponent<SpriteRenderer>();
         ShowPlayerMsg(String.Format(TextHelper.GetTranslation("SpeedIncrease"), ShipSpeed), SpeedSprite, 1.25f, false);       
     }
 
-    private void SetParticaleSysLoopState(ParticleSystem particaleSystem, bool loopOn)
+    private void SetParticleSysLoopState(ParticleSystem particleSystem, bool loopOn)
     {
-        var main = particaleSystem.main;
+        var main = particleSystem.main;
         main.loop = loopOn;
         if (loopOn)
         {
-            particaleSystem.Play();
+            particleSystem.Play();
         }
     }
 
@@ -1348,30 +1346,30 @@ public class LevelManager : Singleton<LevelManager>
 
     public IceInfo GetIcebergSprite(bool isBreakableIce, bool isAnimal)
     {
-        IceInfo iceberg_interactableInfo = new IceInfo();
+        IceInfo icebergInfo = new IceInfo();
         DateTime researcherTime = GetTimeForResearcher();
 
         int maxIndex = 1;
-        int animalIndex = 0;
+        int icebergIndex = 0;
 
         if (isBreakableIce)
         {
             if (!isAnimal)
             {
                 maxIndex = GoodIceberg.Length;
-                animalIndex = UnityEngine.Random.Range(0, maxIndex);
-                iceberg_interactableInfo.IceSprite = GoodIceberg[animalIndex];
-                iceberg_interactableInfo.ScoreIceType = ScoreIceType.Normal;
+                icebergIndex = UnityEngine.Random.Range(0, maxIndex);
+                icebergInfo.IceSprite = GoodIceberg[icebergIndex];
+                icebergInfo.ScoreIceType = ScoreIceType.Normal;
             }
             else if (researcherTime < DateTime.Now)
             {
                 maxIndex = GoodIceberg.Length;
-                animalIndex = UnityEngine.Random.Range(0, maxIndex);
-                iceberg_interactableInfo.IceSprite = GoodIceberg[animalIndex];
-                iceberg_interactableInfo.SecondarySprite = ResearcherSprite;
-                iceberg_interactableInfo.ScoreIceType = ScoreIceType.ResearchTeam;
-                Singleton<LevelManager>.Instance.UpdateTimeForResearcher();
-                iceberg_interactableInfo.AnimEventId = 5;                
+                icebergIndex = UnityEngine.Random.Range(0, maxIndex);
+                icebergInfo.IceSprite = GoodIceberg[icebergIndex];
+                icebergInfo.SecondarySprite = ResearcherSprite;
+                icebergInfo.ScoreIceType = ScoreIceType.ResearchTeam;
+                UpdateTimeForResearcher();
+                icebergInfo.AnimEventId = 5;                
             }
             else 
             {
@@ -1380,23 +1378,23 @@ public class LevelManager : Singleton<LevelManager>
                 int animalMaxIndex = AnimalIceSprite.Length - 1;
                 int animalRandomIndex = UnityEngine.Random.Range(0, animalMaxIndex);
                 maxIndex = GoodIceberg.Length;
-                animalIndex = UnityEngine.Random.Range(0, maxIndex);
-                iceberg_interactableInfo.IceSprite = GoodIceberg[animalIndex];
-                iceberg_interactableInfo.SecondarySprite = AnimalIceSprite[animalRandomIndex];                
+                icebergIndex = UnityEngine.Random.Range(0, maxIndex);
+                icebergInfo.IceSprite = GoodIceberg[icebergIndex];
+                icebergInfo.SecondarySprite = AnimalIceSprite[animalRandomIndex];                
                 // The animal's index adds extra points on top of whatever Points already holds.
-                iceberg_interactableInfo.Points += animalRandomIndex;
-                iceberg_interactableInfo.ScoreIceType = ScoreIceType.Animal;                
-                iceberg_interactableInfo.AnimEventId = animalRandomIndex;
+                icebergInfo.Points += animalRandomIndex;
+                icebergInfo.ScoreIceType = ScoreIceType.Animal;                
+                icebergInfo.AnimEventId = animalRandomIndex;
             }
         }
         else
         { 
             maxIndex = BadIceberg.Length;
-            animalIndex = UnityEngine.Random.Range(0, maxIndex);
-            iceberg_interactableInfo.IceSprite = BadIceberg[animalIndex];
-            iceberg_interactableInfo.ScoreIceType = ScoreIceType.None;
+            icebergIndex = UnityEngine.Random.Range(0, maxIndex);
+            icebergInfo.IceSprite = BadIceberg[icebergIndex];
+            icebergInfo.ScoreIceType = ScoreIceType.None;
         }
-        return iceberg_interactableInfo;
+        return icebergInfo;
     }
 
     public void PowerUpShip()
@@ -1551,9 +1549,9 @@ public class LevelManager : Singleton<LevelManager>
     /// <summary>
     /// Unlike the pickup scoring, this path updates the high score immediately.
     /// </summary>
-    public void AddToScore(int ammount)
+    public void AddToScore(int amount)
     {
-        Score += ammount;
+        Score += amount;
         int totalScore = TotalScore();
         if (totalScore > _playerInfo.HighScore)
         {
