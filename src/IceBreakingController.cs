@@ -16,6 +16,6 @@ public class IceBreakingController : MonoBehaviour {
 		if(!Singleton<LevelManager>.Instance.IsPlaying)
             return;
 
-        transform.gameObject.transform.position += Vector3.down * _speed * Time.deltaTime;
+        transform.position += Vector3.down * _speed * Time.deltaTime;
     }
 }

@@ -117,9 +117,7 @@ public class IceSheetController : MonoBehaviour
             return;
         }
 
-        var isPowerUp = ship.IsShipPoweredUp;
-        
-        if (isPowerUp)
+        if (ship.IsShipPoweredUp)
         {
             if (_isBreakableIce)
             {
@@ -165,7 +163,7 @@ public class IceSheetController : MonoBehaviour
         if (_isBreakableIce && ScoreIceType != ScoreIceType.TrappedWhale)
         {
             var explosion = Instantiate(ExplosionPrefab);
-            explosion.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+            explosion.transform.position = transform.position;
         }
     }
 

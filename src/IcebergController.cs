@@ -39,7 +39,7 @@ public class IcebergController : MonoBehaviour
             return;
 
         // Ice falls at 1.5 units per second, and only while a game is in progress.
-        transform.gameObject.transform.position += Vector3.down * _speed * Time.deltaTime;
+        transform.position += Vector3.down * _speed * Time.deltaTime;
     }
 
     void OnTriggerEnter2D(Collider2D other)
@@ -56,8 +56,7 @@ public class IcebergController : MonoBehaviour
         if (player == null)
             return;
 
-        bool isShipPoweredUp = player.IsShipPoweredUp;
-        if (!isShipPoweredUp)
+        if (!player.IsShipPoweredUp)
         {
             if (!_isBreakableIce)
             {
@@ -176,9 +175,8 @@ public class IcebergController : MonoBehaviour
     {
         if (_isBreakableIce)
         {
-            GameObject go = Instantiate(ExplosionPrefab);
-            go.transform.position = new Vector3(transform.position.x,
-                transform.position.y, transform.position.z);
+            GameObject explosion = Instantiate(ExplosionPrefab);
+            explosion.transform.position = transform.position;
         }
     }
 }

@@ -174,7 +174,7 @@ public class ShipController : MonoBehaviour
     public void DestroyMe() {
         IsBeingDestroyed = true;
         var explosion = Instantiate<GameObject>(ExplosionPrefab);
-        explosion.transform.position = new Vector3(transform.position.x, transform.position.y , transform.position.z);
+        explosion.transform.position = transform.position;
 
         _ps.Play();
 
