@@ -54,8 +54,7 @@ public class GameManager : MoreMountains.Tools.PersistentSingleton<GameManager>
             return; 
         }
 
-        System.Collections.Generic.Dictionary<string, object> defaults =
-                 new System.Collections.Generic.Dictionary<string, object>();
+        Dictionary<string, object> defaults = new Dictionary<string, object>();
 
         print("Initializing Firebase");
 
@@ -89,8 +88,7 @@ public class GameManager : MoreMountains.Tools.PersistentSingleton<GameManager>
         print("Fetching data...");
         // A zero cache expiration asks the server on every start instead of reusing a cached
         // result.
-        System.Threading.Tasks.Task fetchTask =
-        FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero);
+        Task fetchTask = FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero);
 
         fetchTask.ContinueWith(FetchComplete);
     }
