@@ -122,7 +122,7 @@ public class LeaderBoardManager : MonoBehaviour {
 			// DayOfWeek runs from Sunday as 0 to Saturday as 6, matching the array order, so a
 			// Friday game (5) maps to the sixth entry.
 			var day = GetDay ();
-			if (day < 7)
+			if (day < _iosLeaderboards.Length)
 				return _iosLeaderboards [day];
 		}
 

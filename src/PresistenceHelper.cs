@@ -58,8 +58,8 @@ public class PresistenceHelper
             return null;
         }
         var data = File.ReadAllBytes(_path);
-        var n = EncryptionHelper.DecryptNVerify(data, _key);
-        var player = JsonConvert.DeserializeObject<PlayerInfo>(n);
+        var json = EncryptionHelper.DecryptNVerify(data, _key);
+        var player = JsonConvert.DeserializeObject<PlayerInfo>(json);
         return player;
     }
 

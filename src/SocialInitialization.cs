@@ -31,7 +31,7 @@ public class SocialInitialization : MonoBehaviour
     }
 
     /// <summary>
-    /// Logins the in.
+    /// Signs in to the Play Games service and records the result in GameManager.
     /// </summary>
     public void LogIn()
     {
